@@ -154,7 +154,7 @@ namespace SYRALIX.App_Code
             var sr = new StringReader(sw.ToString());
 
             var pdfDoc = new Document(rect, 10f, 10f, 10f, 0f);
-            var htmlparser = new HTMLWorker(pdfDoc);
+            var htmlparser = new HtmlWorker(pdfDoc);
             PdfWriter.GetInstance(pdfDoc, Response.OutputStream);
             pdfDoc.Open();
             htmlparser.Parse(sr);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Configuration;
 using System.Web.Security;
-using Microsoft.AspNet.FriendlyUrls.ModelBinding;
 using System.Web.ModelBinding;
 using System.Web.SessionState;
 

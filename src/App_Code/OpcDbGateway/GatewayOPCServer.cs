@@ -3,9 +3,6 @@ using System.Linq;
 using System.Web;
 using Opc;
 using Opc.Da;
-using OpcXml;
-using OpcCom;
-using OpcCom.Da;
 
 namespace OpcDbGateway
 {

@@ -849,7 +849,7 @@ namespace SYRALIX.Auth
             List<GridOpcItem> opcItems = Session["OpcItems"] as List<GridOpcItem>;
             using (ExportToFile exporter = new ExportToFile(ExportToFile.ConvertToDataTable<GridOpcItem>(opcItems)))
             {
-                exporter.SetResponseToPDF(Response, PageSize.A4_LANDSCAPE);
+                exporter.SetResponseToPDF(Response, PageSize.A4.Rotate());
             }
         }
 

@@ -792,7 +792,7 @@ namespace SYRALIX
         {
             using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
             {
-                exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A4_LANDSCAPE);
+                exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A4.Rotate());
             }
         }
 
