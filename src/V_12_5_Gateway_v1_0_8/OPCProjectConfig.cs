@@ -62,7 +62,8 @@ namespace SYRALIX.App_Code
             sConStr += file;
             sConStr += ";Persist Security Info=False";
 
-            OleDbConnection Con = new OleDbConnection(sConStr);
+            DbConnection Con = DbProviderFactories.GetFactory("System.Data.OleDb").CreateConnection();
+            Con.ConnectionString = sConStr;
             Con.Open();
 
             return Con;
@@ -291,9 +292,9 @@ namespace SYRALIX.App_Code
                             schemaTable = ((System.Data.OleDb.OleDbConnection)DBCon).GetOleDbSchemaTable(
                             System.Data.OleDb.OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
                         }
-                        else if (DBCon is System.Data.Odbc.OdbcConnection)
+                        else
                         {
-                            schemaTable = ((System.Data.Odbc.OdbcConnection)DBCon).GetSchema("TABLES");
+                            schemaTable = DBCon.GetSchema("TABLES");
                         }
 
                         DBCon.Close();
@@ -327,9 +328,9 @@ namespace SYRALIX.App_Code
                         schemaTable = ((System.Data.OleDb.OleDbConnection)DBCon).GetOleDbSchemaTable(
                             System.Data.OleDb.OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
                     }
-                    else if (DBCon is System.Data.Odbc.OdbcConnection)
+                    else
                     {
-                        schemaTable = ((System.Data.Odbc.OdbcConnection)DBCon).GetSchema("TABLES");
+                        schemaTable = DBCon.GetSchema("TABLES");
                     }
 
                     DBCon.Close();
@@ -497,7 +498,8 @@ namespace SYRALIX.App_Code
 			}
 			else
 			{
-				Conn = new System.Data.OleDb.OleDbConnection(sFullConnectionStr);
+				Conn = DbProviderFactories.GetFactory("System.Data.OleDb").CreateConnection();
+				Conn.ConnectionString = sFullConnectionStr;
 			}
 
             return Conn;

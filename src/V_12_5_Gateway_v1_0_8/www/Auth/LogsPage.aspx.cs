@@ -20,7 +20,7 @@ namespace SYRALIX.Auth
         {
             if (!Accounts.IsLogged())
             {
-                Response.Redirect("~/Account/Login.aspx?ReturnUrl=~/Auth/Logs.aspx");
+                Response.Redirect("~/Account/Login.aspx?ReturnUrl=~/Auth/LogsPage.aspx");
             }
         }
 
