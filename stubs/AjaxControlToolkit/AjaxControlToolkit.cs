@@ -66,29 +66,29 @@ AjaxControlToolkit.collapse = function (panelId, expandId, collapseId, collapsed
 };
 AjaxControlToolkit.lists = AjaxControlToolkit.lists || {};
 AjaxControlToolkit.CascadingDropDown = function (o) {
-  var self = this, list = document.getElementById(o.target), state = document.getElementById(o.state);
-  self.contextKey = o.contextKey;
+  var self = this, list = document.getElementById(o.target), state = document.getElementById(o.state), key = o.contextKey;
+  var save = function () {
+    var option = list.options[list.selectedIndex];
+    state.value = (option && option.value ? option.value + ':::' + option.text : ':::') + ':::' + (key || '');
+  };
+  Object.defineProperty(self, 'contextKey', { get: function () { return key; }, set: function (value) { key = value; save(); } });
   self.category = o.category;
   AjaxControlToolkit.lists[o.id] = AjaxControlToolkit.lists[o.target] = self;
   var add = function (text, value, selected) {
-    var option = new Option(text, value);
-    list.options.add(option);
+    list.options.add(new Option(text, value));
     if (selected) list.value = value;
   };
-  var changed = function () {
-    var option = list.options[list.selectedIndex];
-    state.value = option && option.value ? option.value + ':::' + option.text : '';
-    list.dispatchEvent(new Event('change'));
+  // A refill that changes the chosen value tells the page and the child lists, as the user's choice does.
+  var refilled = function (before) {
+    save();
+    if (list.value != before) list.dispatchEvent(new Event('change'));
   };
-  list.addEventListener('change', function () {
-    var option = list.options[list.selectedIndex];
-    state.value = option && option.value ? option.value + ':::' + option.text : '';
-  });
+  list.addEventListener('change', save);
   self.fill = function () {
-    var known = '', chosen = state.value.split(':::')[0];
+    var known = '', before = list.value;
     if (o.parent) {
       var parent = document.getElementById(o.parent);
-      if (!parent.value) { list.options.length = 0; add(o.prompt, ''); list.disabled = true; changed(); return; }
+      if (!parent.value) { list.options.length = 0; add(o.prompt, ''); list.disabled = true; refilled(before); return; }
       known = AjaxControlToolkit.lists[o.parent].category + ':' + parent.value + ';';
     }
     var x = new XMLHttpRequest();
@@ -99,11 +99,11 @@ AjaxControlToolkit.CascadingDropDown = function (o) {
       list.options.length = 0;
       add(o.prompt, '');
       for (var i = 0; i < items.length; i++)
-        add(items[i].name, items[i].value, items[i].value == chosen || (!chosen && items[i].isDefaultValue));
+        add(items[i].name, items[i].value, items[i].value == before || (!before && items[i].isDefaultValue));
       list.disabled = false;
-      changed();
+      refilled(before);
     };
-    x.send(JSON.stringify({ knownCategoryValues: known, category: o.category, contextKey: self.contextKey }));
+    x.send(JSON.stringify({ knownCategoryValues: known, category: o.category, contextKey: key }));
   };
   if (o.parent) document.getElementById(o.parent).addEventListener('change', function () { setTimeout(self.fill, 0); });
   setTimeout(self.fill, 0);
@@ -142,8 +142,9 @@ AjaxControlToolkit.CascadingDropDown = function (o) {
         }
     }
 
-    // Fills its target list from the page's ServiceMethod in the browser; the chosen value and text come back
-    // in a hidden field, so that SelectedValue and SelectedItem.Text work on the server after a postback.
+    // Fills its target list from the page's ServiceMethod in the browser; the chosen value, its text and the
+    // context key come back in a hidden field, so that SelectedValue and SelectedItem.Text work on the server
+    // after a postback and the list is filled again with the same context key.
     public class CascadingDropDown : ExtenderControlBase
     {
         public string ParentControlID { get; set; }
@@ -162,9 +163,14 @@ AjaxControlToolkit.CascadingDropDown = function (o) {
             {
                 DropDownList list = List;
                 list.EnableViewState = false;
-                string[] state = (Page.Request.Form[UniqueID] ?? "").Split(new[] { ":::" }, 2, StringSplitOptions.None);
-                if (Page.IsPostBack && state.Length == 2)
-                    list.Items.Add(new ListItem(state[1], state[0]));
+                string[] state = (Page.Request.Form[UniqueID] ?? "").Split(new[] { ":::" }, 3, StringSplitOptions.None);
+                if (Page.IsPostBack && state.Length == 3)
+                {
+                    if (state[0].Length > 0)
+                        list.Items.Add(new ListItem(state[1], state[0]));
+                    if (UseContextKey)
+                        ContextKey = state[2];
+                }
             };
         }
 
@@ -179,7 +185,7 @@ AjaxControlToolkit.CascadingDropDown = function (o) {
         protected override void Render(HtmlTextWriter writer)
         {
             DropDownList list = List;
-            string state = list.SelectedItem == null || list.SelectedValue.Length == 0 ? "" : list.SelectedValue + ":::" + list.SelectedItem.Text;
+            string state = (list.SelectedItem == null ? ":::" : list.SelectedValue + ":::" + list.SelectedItem.Text) + ":::" + (UseContextKey ? ContextKey : "");
             writer.Write("<input type=\"hidden\" name=\"" + UniqueID + "\" id=\"" + ClientID + "\" value=\"" + HttpUtility.HtmlAttributeEncode(state) + "\" />");
         }
     }

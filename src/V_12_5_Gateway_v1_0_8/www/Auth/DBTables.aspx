@@ -50,8 +50,8 @@
         </ContentTemplate>
     </asp:UpdatePanel>
     <script type="text/javascript">
-        // The cascading lists' context key is the page's settings (WebForm1.PageSettings); a table chosen by
-        // the user puts its SELECT into the query, a saved query its text and name.
+        // The cascading lists' context key is the page's settings (WebForm1.PageSettings); a chosen table puts
+        // its SELECT into the query, a chosen saved query its text and name.
         document.addEventListener('change', function (e) {
             var databases = document.getElementById('<%= ddlDatabases.ClientID %>');
             var tables = document.getElementById('<%= ddlExistingTables.ClientID %>');
@@ -66,7 +66,7 @@
             };
             AjaxControlToolkit.lists['<%= CascadingDropDown2.ClientID %>'].contextKey = JSON.stringify(settings);
             AjaxControlToolkit.lists['<%= CascadingDropDown3.ClientID %>'].contextKey = JSON.stringify(settings);
-            if (!e.isTrusted || !e.target.value)
+            if (!e.target.value)
                 return;
             if (e.target == tables)
                 PageMethods.GetSelect(settings.DatabaseStr, settings.TableName, settings.UseWindowsAutenth, settings.UserName, settings.UserPassword,
