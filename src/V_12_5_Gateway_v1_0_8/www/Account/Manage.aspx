@@ -6,6 +6,7 @@
     </asp:PlaceHolder>
     <asp:PlaceHolder ID="changePassword" runat="server">
         <h3>Change password</h3>
-        <asp:ChangePassword ID="changePasswordControl" runat="server" SuccessPageUrl="~/Account/Manage.aspx?m=ChangePwdSuccess" />
+        <asp:ChangePassword ID="changePasswordControl" runat="server" SuccessPageUrl="~/Account/Manage.aspx?m=ChangePwdSuccess"
+            ContinueDestinationPageUrl="~/Account/Manage.aspx?m=ChangePwdSuccess" />
     </asp:PlaceHolder>
 </asp:Content>

@@ -1,4 +1,5 @@
 <%@ Page Title="Register" Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" CodeBehind="Register.aspx.cs" Inherits="SYRALIX.Account.Register" %>
+<%@ Register TagPrefix="syralix" Namespace="SYRALIX.Account" Assembly="SYRALIX" %>
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
     <h2>Register</h2>
     <asp:Panel ID="panelNormal" runat="server">
@@ -7,7 +8,7 @@
     <asp:Panel ID="panelErrorCount" runat="server" Visible="false" CssClass="error">
         <p>Registration of new users is closed or the number of users is limited.</p>
     </asp:Panel>
-    <asp:CreateUserWizard ID="RegisterUser" runat="server" OnCreatingUser="RegisterUser_CreatingUser" OnCreatedUser="RegisterUser_CreatedUser">
+    <syralix:CancellableCreateUserWizard ID="RegisterUser" runat="server" OnCreatingUser="RegisterUser_CreatingUser" OnCreatedUser="RegisterUser_CreatedUser">
         <WizardSteps>
             <asp:CreateUserWizardStep ID="RegisterUserWizardStep" runat="server">
                 <ContentTemplate>
@@ -31,5 +32,5 @@
             </asp:CreateUserWizardStep>
             <asp:CompleteWizardStep runat="server" />
         </WizardSteps>
-    </asp:CreateUserWizard>
+    </syralix:CancellableCreateUserWizard>
 </asp:Content>
