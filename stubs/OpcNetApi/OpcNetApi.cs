@@ -376,8 +376,10 @@ namespace Opc.Da
                     }
                 }
                 results.Add(new IdentifiedResult(value.ItemName, result));
+                Subscription[] subscribed;
+                lock (subscriptions) subscribed = subscriptions.ToArray();
                 if (result.Succeeded())
-                    foreach (Subscription subscription in Subscriptions.ToArray())
+                    foreach (Subscription subscription in subscribed)
                         subscription.OnValueChanged(Read(value.ItemName));
             }
             return results.ToArray();

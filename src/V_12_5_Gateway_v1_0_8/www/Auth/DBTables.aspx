@@ -111,7 +111,7 @@
     <asp:UpdatePanel ID="UpdatePanel3" runat="server">
         <ContentTemplate>
             <asp:CheckBox ID="WrapCheckbox" runat="server" Text="Wrap text" Checked="true"
-                onclick="document.body.classList.toggle('nowrap', !this.getElementsByTagName('input')[0].checked);" />
+                onclick="document.body.classList.toggle('nowrap', !this.checked);" />
             Lines: <asp:TextBox ID="tbPageSize" runat="server" Text="10" Width="40" AutoPostBack="true" OnTextChanged="tbPageSize_TextChanged" />
             <ajaxToolkit:FilteredTextBoxExtender ID="FilteredTextBoxExtender2" runat="server" TargetControlID="tbPageSize" FilterType="Numbers" />
             Refresh [ms]: <asp:TextBox ID="UpdateInterval" runat="server" Width="60" AutoPostBack="true" OnTextChanged="UpdateInterval_TextChanged" />
