@@ -203,11 +203,15 @@ namespace SYRALIX.Tests
             return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Cast<Match>().Select(m => HttpUtility.HtmlDecode(m.Groups[1].Value)).ToList();
         }
 
+        string Table(string gridId)
+        {
+            return Regex.Match(Html, "<table[^>]*id=\"[^\"]*_" + gridId + "\"[^>]*>(.*?)</table>", RegexOptions.Singleline).Groups[1].Value;
+        }
+
         // The rows of a grid, each row its cells' text; rows[0] is the header.
         public List<string[]> Rows(string gridId)
         {
-            string table = Regex.Match(Html, "<table[^>]*id=\"[^\"]*_" + gridId + "\"[^>]*>(.*?)</table>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(table, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+            return Regex.Matches(Table(gridId), "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
                 .Select(row => Regex.Matches(row.Groups[1].Value, "<t[dh][^>]*>(.*?)</t[dh]>", RegexOptions.Singleline).Cast<Match>()
                     .Select(cell => HttpUtility.HtmlDecode(Regex.Replace(cell.Groups[1].Value, "<[^>]+>", "")).Trim()).ToArray())
                 .ToList();
@@ -221,8 +225,7 @@ namespace SYRALIX.Tests
 
         public List<string> RowStyles(string gridId)
         {
-            string table = Regex.Match(Html, "<table[^>]*id=\"[^\"]*_" + gridId + "\"[^>]*>(.*?)</table>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(table, "<tr( style=\"[^\"]*\")?>").Cast<Match>().Skip(1).Select(m => m.Groups[1].Value).ToList();
+            return Regex.Matches(Table(gridId), "<tr( style=\"[^\"]*\")?>").Cast<Match>().Skip(1).Select(m => m.Groups[1].Value).ToList();
         }
 
         // The values the form would post: inputs (checked boxes only), chosen options and text areas.
