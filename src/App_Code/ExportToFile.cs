@@ -76,8 +76,8 @@ namespace SYRALIX.App_Code
                 for (int k = 0; k < dt.Columns.Count; k++)
                 {
                     string value = dt.Rows[i][k].ToString();
-                    if (value.Contains(separator))
-                        value = "\"" + value + "\"";
+                    if (value.Contains(separator) || value.Contains('"') || value.Contains('\n') || value.Contains('\r'))
+                        value = "\"" + value.Replace("\"", "\"\"") + "\"";
                     sb.Append(value);
                     // add separator
                     sb.Append(separator);
@@ -119,7 +119,7 @@ namespace SYRALIX.App_Code
                 Response.Clear();
                 Response.Buffer = true;
                 Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                Response.AddHeader("content-disposition", "attachment;  filename=ALLANEX SCADA Export.xlsx");
+                Response.AddHeader("content-disposition", "attachment;  filename=\"ALLANEX SCADA Export.xlsx\"");
 
                 ExcelWorksheet ws = pck.Workbook.Worksheets.Add("Export");
                 ws.Cells["A1"].LoadFromDataTable(dt, true);

@@ -60,9 +60,10 @@ namespace SYRALIX.App_Code
         {
             if (bNeedSave == false)
                 return;
-            slimLock.EnterReadLock();
+            slimLock.EnterWriteLock();
             try
             {
+                bNeedSave = false;
                 using (var writeStream = new StreamWriter(filePath))
                 {
                     XmlSerializer bformatter = new XmlSerializer(typeof(List<SQLQueryHistory>));
@@ -71,9 +72,8 @@ namespace SYRALIX.App_Code
             }
             finally
             {
-                slimLock.ExitReadLock();
+                slimLock.ExitWriteLock();
             }
-            bNeedSave = false;
         }
         private void OnSaveEvent(Object source, ElapsedEventArgs e)
         {

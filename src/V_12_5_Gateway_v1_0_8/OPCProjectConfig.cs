@@ -449,7 +449,7 @@ namespace SYRALIX.App_Code
 
                 if (csBuilder.ContainsKey("Integrated Security"))
                 {
-                    csBuilder["Integrated Security"] = "SSPI";
+                    csBuilder.Remove("Integrated Security");
                 }
             }
             else

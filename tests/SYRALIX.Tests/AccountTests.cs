@@ -32,6 +32,27 @@ namespace SYRALIX.Tests
         }
     }
 
+    public class RegisterReturnUrlTests : IClassFixture<Site>
+    {
+        readonly Site site;
+
+        public RegisterReturnUrlTests(Site site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void Register_WithAReturnUrlOffTheSite_LandsOnTheSitesHomePage()
+        {
+            var browser = new Browser(site);
+            Page register = browser.Get("/Account/Register.aspx?ReturnUrl=" + System.Web.HttpUtility.UrlEncode("http://phish.example/"));
+            Page home = browser.Post(register, register.Name("CreateUserButton"), "Register", register.Name("UserName"), "operator", register.Name("Email"), "operator@plant.example",
+                register.Name("Password"), "secret1", register.Name("ConfirmPassword"), "secret1");
+            Assert.Equal(site.Root + "/", home.Url.ToString());
+            Assert.Contains("Logged in as operator", home.Html);
+        }
+    }
+
     public class LoginTests : IClassFixture<RegisteredAndLoggedOut>
     {
         readonly Site site;
@@ -51,6 +72,16 @@ namespace SYRALIX.Tests
 
             browser.LogOut();
             Assert.Equal("0", browser.Get("/About.aspx").Text("currentLoggedLabel"));
+
+            // A return URL off the site is not followed: the user lands on the site's home page.
+            try
+            {
+                Assert.Equal(site.Root + "/", browser.LogIn(RegisteredSite.UserName, RegisteredSite.Password, "http://phish.example/").Url.ToString());
+            }
+            finally
+            {
+                browser.LogOut();
+            }
         }
 
         [Fact]

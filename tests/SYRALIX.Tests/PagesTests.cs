@@ -49,7 +49,7 @@ namespace SYRALIX.Tests
         }
 
         [Fact]
-        public void Logs_SortByTypeAndPaging_ChangeTheRows_AndAPageSizeBelowFiveBecomesFive()
+        public void Logs_SortByTypeAndPaging_ChangeTheRows_AndAPageSizeBelowFiveBecomesFive_AndAnEmptyOneKeepsIt()
         {
             Page logs = browser.Get("/Auth/LogsPage.aspx");
             Page sorted = browser.Event(logs, logs.Target("gridViewLog"), "Sort$Type");
@@ -60,6 +60,9 @@ namespace SYRALIX.Tests
             Assert.Equal("5", small.Value("tbPageSize"));
             var first = small.DataRows("gridViewLog", 4);
             Assert.Equal(5, first.Count);
+            Page empty = browser.Event(small, small.Name("tbPageSize"), "", small.Name("tbPageSize"), "");
+            Assert.Equal("5", empty.Value("tbPageSize"));
+            Assert.Equal(5, empty.DataRows("gridViewLog", 4).Count);
             Page second = browser.Event(small, small.Target("gridViewLog"), "Page$2");
             var next = second.DataRows("gridViewLog", 4);
             Assert.Equal(4, next.Count);
@@ -134,10 +137,14 @@ namespace SYRALIX.Tests
         }
 
         [Fact]
-        public void Alarms_APageSizeOver1000_Becomes1000()
+        public void Alarms_APageSizeOver1000_Becomes1000_AndAnEmptyPageSizeOrRefreshKeepsItsValue()
         {
             Page alarms = browser.Get("/Auth/Alarms.aspx");
-            Assert.Equal("1000", browser.Event(alarms, alarms.Name("tbPageSize"), "", alarms.Name("tbPageSize"), "5000").Value("tbPageSize"));
+            Page big = browser.Event(alarms, alarms.Name("tbPageSize"), "", alarms.Name("tbPageSize"), "5000");
+            Assert.Equal("1000", big.Value("tbPageSize"));
+            Assert.Equal("1000", browser.Event(big, big.Name("tbPageSize"), "", big.Name("tbPageSize"), "").Value("tbPageSize"));
+            Page fast = browser.Event(alarms, alarms.Name("UpdateInterval"), "", alarms.Name("UpdateInterval"), "1500");
+            Assert.Equal("1500", browser.Event(fast, fast.Name("UpdateInterval"), "", fast.Name("UpdateInterval"), "").Value("UpdateInterval"));
         }
 
         [Fact]
@@ -196,6 +203,16 @@ namespace SYRALIX.Tests
             Page bad = browser.Event(written, temperature, "", written.Name("item_value"), "hot");
             Assert.Contains("Error by writting the new value for OPC item!", bad.Html);
             Assert.Equal("88.5", Boiler().DataRows("opcItemsGridView", 7)[3][1]);
+        }
+
+        [Fact]
+        public void PageSizeAndRefresh_AnEmptyBoxKeepsItsValue()
+        {
+            Page boiler = Boiler();
+            Page size = browser.Event(boiler, boiler.Name("tbPageSize"), "", boiler.Name("tbPageSize"), "");
+            Assert.Equal("10", size.Value("tbPageSize"));
+            Assert.Equal(4, size.DataRows("opcItemsGridView", 7).Count);
+            Assert.Equal("5000", browser.Event(size, size.Name("UpdateInterval"), "", size.Name("UpdateInterval"), "").Value("UpdateInterval"));
         }
 
         [Fact]
@@ -258,10 +275,14 @@ namespace SYRALIX.Tests
         }
 
         [Fact]
-        public void Query_FillsTheGrid_AndSortingAndPagingReorderAndPageIt()
+        public void Query_FillsTheGrid_AndSortingAndPagingReorderAndPageIt_AndAnEmptyPageSizeOrRefreshKeepsItsValue()
         {
             Page result = Query("SELECT AccessID, TagName FROM TagData");
             Assert.Equal(Enumerable.Range(1, 10).Select(i => i.ToString()), result.DataRows("TableGridView", 2).Select(r => r[0]));
+            Page empty = browser.Event(result, result.Name("tbPageSize"), "", result.Name("tbPageSize"), "");
+            Assert.Equal("10", empty.Value("tbPageSize"));
+            Assert.Equal(10, empty.DataRows("TableGridView", 2).Count);
+            Assert.Equal("60000", browser.Event(empty, empty.Name("UpdateInterval"), "", empty.Name("UpdateInterval"), "").Value("UpdateInterval"));
             Page third = browser.Event(result, result.Target("TableGridView"), "Page$3");
             Assert.Equal(new[] { "21", "22", "23", "24", "25" }, third.DataRows("TableGridView", 2).Select(r => r[0]));
             Page sorted = browser.Event(third, third.Target("TableGridView"), "Sort$TagName");
@@ -291,8 +312,13 @@ namespace SYRALIX.Tests
         }
 
         [Fact]
-        public void CsvExport_OfTheQueryResult()
+        public void CsvExport_OfTheQueryResult_AndBeforeAQueryNothingIsExported()
         {
+            Page page = browser.Get("/Auth/DBTables.aspx");
+            Page nothing = browser.Event(page, page.Target("buttonExportCSVTabs"));
+            Assert.DoesNotContain("An error occurred", nothing.Html);
+            Assert.Contains("buttonQuery", nothing.Html);
+
             Page result = Query("SELECT TagName, Unit FROM Tags");
             Page csv = browser.Event(result, result.Target("buttonExportCSVTabs"));
             Assert.Equal("TagName\tUnit\t\r\nPlant.Boiler.Temperature\tdegC\t\r\nPlant.Boiler.Pressure\tbar\t\r\nPlant.Conveyor.Speed\tpieces/h\t\r\n", csv.Html);

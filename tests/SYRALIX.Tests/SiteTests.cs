@@ -27,6 +27,10 @@ namespace SYRALIX.Tests
             Assert.Contains("An error occurred while processing your request.", error.Html);
             Assert.Contains("Base-64", error.Html);
             Assert.DoesNotContain("Unknown error.", error.Html);
+
+            Page script = browser.Post(about, "note", "<script>alert(1)</script>");
+            Assert.Contains("&lt;script&gt;alert(1", script.Html);
+            Assert.DoesNotContain("<script>alert(1", script.Html);
         }
 
         [Fact]

@@ -143,6 +143,18 @@ namespace SYRALIX.App_Code
             return true;
         }
 
+        /// <summary>
+        /// Whether a return URL stays on this site ("~/..." or "/..." but not "//host" or "/\host"), so that it may be redirected to.
+        /// </summary>
+        public static bool IsLocalUrl(string url)
+        {
+            if (string.IsNullOrEmpty(url))
+                return false;
+            if (url[0] == '/')
+                return url.Length == 1 || (url[1] != '/' && url[1] != '\\');
+            return url.Length > 1 && url[0] == '~' && url[1] == '/';
+        }
+
         static int _infoMessage = 1;
     }
 }

@@ -16,11 +16,11 @@ namespace SYRALIX
 
                 if (exc != null)
                 {
-                    ErrorMessage.Text = exc.Message;
+                    ErrorMessage.Text = HttpUtility.HtmlEncode(exc.Message);
 
                     if (exc.InnerException != null && exc.InnerException.Message != null)
                     {
-                        InnerException.Text = exc.InnerException.Message;
+                        InnerException.Text = HttpUtility.HtmlEncode(exc.InnerException.Message);
                     }
                 }
 

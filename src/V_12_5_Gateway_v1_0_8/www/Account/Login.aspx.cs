@@ -48,7 +48,7 @@ namespace SYRALIX.Account
             }
             string returnUrl = Request.QueryString["ReturnUrl"];
 
-            if (!string.IsNullOrEmpty(returnUrl))
+            if (Accounts.IsLocalUrl(returnUrl))
             {
                 Response.Redirect(returnUrl);
             }

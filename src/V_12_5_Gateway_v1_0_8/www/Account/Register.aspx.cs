@@ -11,7 +11,7 @@ namespace SYRALIX.Account
     {
         protected void Page_Load(object sender, EventArgs e)
         {
-            RegisterUser.ContinueDestinationPageUrl = Request.QueryString["ReturnUrl"];
+            RegisterUser.ContinueDestinationPageUrl = Accounts.IsLocalUrl(Request.QueryString["ReturnUrl"]) ? Request.QueryString["ReturnUrl"] : "";
             if ((Membership.GetAllUsers().Count >= Accounts.GetInfoMessage(false)) || !Accounts.AllowNewRegistration())
             {
                 panelNormal.Visible = false;

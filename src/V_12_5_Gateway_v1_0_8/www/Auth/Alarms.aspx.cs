@@ -339,7 +339,11 @@ namespace SYRALIX
 
         protected void UpdateInterval_TextChanged(object sender, EventArgs e)
         {
-            nUpdateRate = Convert.ToInt32(UpdateInterval.Text);
+            if (!int.TryParse(UpdateInterval.Text, out nUpdateRate))
+            {
+                nUpdateRate = Timer1.Interval;
+                UpdateInterval.Text = "" + nUpdateRate;
+            }
             if (nUpdateRate < 500)
             {
                 nUpdateRate = 500;
@@ -479,7 +483,12 @@ namespace SYRALIX
 
         protected void tbPageSize_TextChanged(object sender, EventArgs e)
         {
-            int value = Convert.ToInt32(tbPageSize.Text);
+            int value;
+            if (!int.TryParse(tbPageSize.Text, out value))
+            {
+                value = GridView1.PageSize;
+                tbPageSize.Text = "" + value;
+            }
             if (value < 5)
             {
                 value = 5;

@@ -325,7 +325,9 @@ namespace SYRALIX
                     DbDataReader dr = cm.ExecuteReader();
 
                     DataTable dt = new DataTable();
-                    dt.Load(dr);
+                    using (cm)
+                    using (dr)
+                        dt.Load(dr);
 
                     dv = dt.DefaultView;
 
@@ -581,6 +583,8 @@ namespace SYRALIX
                             DbSettings = serializerHystory.Deserialize<PageSettings>(contextKey);
                         }
 
+                        if (DbSettings == null)
+                            break;
                         CascadingDropDownNameValue[] arrayHistory = SqlHistory.GetHistoryArray(Accounts.GetLoggedUserName(), DbSettings.DatabaseName);
                         return arrayHistory;
 
@@ -661,7 +665,11 @@ namespace SYRALIX
 
         protected void UpdateInterval_TextChanged(object sender, EventArgs e)
         {
-            nUpdateRate = Convert.ToInt32(UpdateInterval.Text);
+            if (!int.TryParse(UpdateInterval.Text, out nUpdateRate))
+            {
+                nUpdateRate = Timer1.Interval;
+                UpdateInterval.Text = nUpdateRate.ToString();
+            }
             if (nUpdateRate < 500)  // 500 ms
             {
                 nUpdateRate = 500;
@@ -679,7 +687,12 @@ namespace SYRALIX
 
         protected void tbPageSize_TextChanged(object sender, EventArgs e)
         {
-            int nPageSize = Convert.ToInt32(tbPageSize.Text);
+            int nPageSize;
+            if (!int.TryParse(tbPageSize.Text, out nPageSize))
+            {
+                nPageSize = TableGridView.PageSize;
+                tbPageSize.Text = nPageSize.ToString();
+            }
             if (nPageSize < 5)
             {
                 nPageSize = 5;
@@ -741,7 +754,10 @@ namespace SYRALIX
 
         protected void buttonExportWord_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToWord(Response);
             }
@@ -749,7 +765,10 @@ namespace SYRALIX
 
         protected void buttonExportExcel_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToExcel(Response);
             }
@@ -757,7 +776,10 @@ namespace SYRALIX
 
         protected void buttonExportCSVComma_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToCSV(Response, ',');
             }
@@ -765,7 +787,10 @@ namespace SYRALIX
 
         protected void buttonExportCSVTabs_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToCSV(Response, '\t');
             }
@@ -774,7 +799,10 @@ namespace SYRALIX
 
         protected void buttonExportCSVSpace_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToCSV(Response, ' ');
             }
@@ -782,7 +810,10 @@ namespace SYRALIX
 
         protected void LinkButtonPDFA4_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A4);
             }
@@ -790,7 +821,10 @@ namespace SYRALIX
 
         protected void LinkButtonPDFA4Landscape_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A4.Rotate());
             }
@@ -798,7 +832,10 @@ namespace SYRALIX
 
         protected void LinkButtonPDFA3_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A3);
             }
@@ -806,7 +843,10 @@ namespace SYRALIX
 
         protected void LinkButtonPDFA2_Click(object sender, EventArgs e)
         {
-            using (ExportToFile exportStrTable = new ExportToFile(GetDataView(false).Table))
+            DataView dv = GetDataView(false);
+            if (dv == null)
+                return;
+            using (ExportToFile exportStrTable = new ExportToFile(dv.Table))
             {
                 exportStrTable.SetResponseToPDF(Response, iTextSharp.text.PageSize.A2);
             }

@@ -259,7 +259,12 @@ namespace SYRALIX.Auth
 
         protected void tbPageSize_TextChanged(object sender, EventArgs e)
         {
-            var newValue = System.Convert.ToInt32(tbPageSize.Text);
+            int newValue;
+            if (!int.TryParse(tbPageSize.Text, out newValue))
+            {
+                newValue = gridViewLog.PageSize;
+                tbPageSize.Text = newValue.ToString();
+            }
             if (newValue < 5)
             {
                 newValue = 5;

@@ -310,7 +310,7 @@ namespace SYRALIX.Auth
                     item2.DataType = elem.Properties[1].Value.ToString();
                     item2.DataType = item2.DataType.Replace("System.", "");
                     item2.Quality = elem.Properties[2].Value.ToString();
-                    item2.TimeStamp = (DateTime)elem.Properties[3].Value;
+                    item2.TimeStamp = (elem.Properties[3].Value is DateTime) ? (DateTime)elem.Properties[3].Value : DateTime.MinValue;
                     item2.Access = elem.Properties[4].Value.ToString();
                     item2.ItemName = elem.ItemName;
 
@@ -629,7 +629,11 @@ namespace SYRALIX.Auth
         //update rate time
         protected void UpdateInterval_TextChanged(object sender, EventArgs e)
         {
-            nUpdateRate = System.Convert.ToInt32(UpdateInterval.Text);
+            if (!int.TryParse(UpdateInterval.Text, out nUpdateRate))
+            {
+                nUpdateRate = Timer1.Interval;
+                UpdateInterval.Text = nUpdateRate.ToString();
+            }
             if (nUpdateRate < 500)
             {
                 nUpdateRate = 500;
@@ -640,7 +644,12 @@ namespace SYRALIX.Auth
 
         protected void tbPageSize_TextChanged(object sender, EventArgs e)
         {
-            int i_tbPageSizeText = System.Convert.ToInt32(tbPageSize.Text);
+            int i_tbPageSizeText;
+            if (!int.TryParse(tbPageSize.Text, out i_tbPageSizeText))
+            {
+                i_tbPageSizeText = opcItemsGridView.PageSize;
+                tbPageSize.Text = i_tbPageSizeText.ToString();
+            }
             if (i_tbPageSizeText < 5)
             {
                 i_tbPageSizeText = 5;
