@@ -44,12 +44,9 @@ namespace SYRALIX.Tests
         [Fact]
         public void Register_WithAReturnUrlOffTheSite_LandsOnTheSitesHomePage()
         {
-            var browser = new Browser(site);
-            Page register = browser.Get("/Account/Register.aspx?ReturnUrl=" + System.Web.HttpUtility.UrlEncode("http://phish.example/"));
-            Page home = browser.Post(register, register.Name("CreateUserButton"), "Register", register.Name("UserName"), "operator", register.Name("Email"), "operator@plant.example",
-                register.Name("Password"), "secret1", register.Name("ConfirmPassword"), "secret1");
+            Page home = new Browser(site).Register(RegisteredSite.UserName, RegisteredSite.Password, "http://phish.example/");
             Assert.Equal(site.Root + "/", home.Url.ToString());
-            Assert.Contains("Logged in as operator", home.Html);
+            Assert.Contains("Logged in as " + RegisteredSite.UserName, home.Html);
         }
     }
 

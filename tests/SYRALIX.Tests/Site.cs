@@ -85,11 +85,7 @@ namespace SYRALIX.Tests
         public RegisteredSite()
         {
             Browser = new Browser(this);
-            Page register = Browser.Get("/Account/Register.aspx");
-            Page done = Browser.Post(register, register.Name("CreateUserButton"), "Register",
-                register.Name("UserName"), UserName, register.Name("Email"), "operator@plant.example", register.Name("Password"), Password,
-                register.Name("ConfirmPassword"), Password);
-            Assert.Contains("Logged in as " + UserName, done.Html);
+            Assert.Contains("Logged in as " + UserName, Browser.Register(UserName, Password).Html);
         }
     }
 
@@ -140,6 +136,13 @@ namespace SYRALIX.Tests
             HttpResponseMessage response = client.PostAsync(path, new StringContent(json, Encoding.UTF8, "application/json")).Result;
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             return response.Content.ReadAsStringAsync().Result;
+        }
+
+        public Page Register(string userName, string password, string returnUrl = null)
+        {
+            Page register = Get("/Account/Register.aspx" + (returnUrl == null ? "" : "?ReturnUrl=" + HttpUtility.UrlEncode(returnUrl)));
+            return Post(register, register.Name("CreateUserButton"), "Register", register.Name("UserName"), userName, register.Name("Email"), "operator@plant.example",
+                register.Name("Password"), password, register.Name("ConfirmPassword"), password);
         }
 
         public Page LogIn(string userName, string password, string returnUrl = null)
