@@ -249,7 +249,7 @@ namespace SYRALIX
                     case (DataControlRowType.DataRow):
                         {
                             // row no header, check row data and modify element appearence
-                            if(e.Row.DataItemIndex >= 0 && e.Row.Cells.Count >= 9)
+                            if(e.Row.DataItemIndex >= 0 && e.Row.Cells.Count >= (int)AlarmColumnIndex.MAX)
                             {
                                 AlarmColors alarmColor = default(AlarmColors);
 
@@ -451,7 +451,7 @@ namespace SYRALIX
 
                     ackItem2.ItemName = "System.Alarms.ActualAlarmAck";
                     ackItem2.ItemPath = "";
-                    ackItem2.Value = Convert.ToBoolean("True");
+                    ackItem2.Value = true;
                     values[1] = ackItem2;
 
                     if (tbAckComment.Text.Length != 0 || SYRALIX.App_Code.Accounts.GetLoggedUserName() != null)

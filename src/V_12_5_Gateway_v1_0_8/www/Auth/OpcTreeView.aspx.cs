@@ -138,7 +138,7 @@ namespace SYRALIX.Auth
 
                 //create rootnode of the tree
                 //assegno la radice dell'albero
-                TreeNode tnRoot = new TreeNode(((Opc.Server)gatewayOpcServer).Name, "");
+                TreeNode tnRoot = new TreeNode(gatewayOpcServer.Name, "");
                 TreeView1.Nodes.Add(tnRoot);
 
                 //browse server
@@ -272,7 +272,7 @@ namespace SYRALIX.Auth
                     {
                         //empty grid
                         Session["OpcItems"] = new List<GridOpcItem>();
-                        opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                        opcItemsGridView.DataSource = Session["OpcItems"];
                         opcItemsGridView.DataBind();
                     }
                     //if subscription create new
@@ -322,7 +322,7 @@ namespace SYRALIX.Auth
                 {
                     Session["OpcItems"] = opcItems;
                     SortItems();
-                    opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                    opcItemsGridView.DataSource = Session["OpcItems"];
                     opcItemsGridView.DataBind();
                 }
 
@@ -488,16 +488,15 @@ namespace SYRALIX.Auth
                             //read actual value to validate
                             Opc.Da.Item[] olditems = new Opc.Da.Item[1];
                             olditems[0] = new Opc.Da.Item(new Opc.ItemIdentifier(w_item.ItemName));
-                            Opc.Da.ItemValueResult[] itemVal = null;
-                            itemVal = gatewayOpcServer.Read(olditems);
+                            Opc.Da.ItemValueResult[] itemVal = gatewayOpcServer.Read(olditems);
 
                             if (itemVal != null && itemVal.Length == 1)
                             {
                                 if (itemVal[0].ResultID.Succeeded())
                                 {
-                                    opcItems[Index].Value = ((Opc.Da.ItemValue)itemVal[0]).Value.ToString();
-                                    opcItems[Index].TimeStamp = ((Opc.Da.ItemValue)itemVal[0]).Timestamp;
-                                    opcItems[Index].Quality = ((Opc.Da.ItemValue)itemVal[0]).Quality.ToString();
+                                    opcItems[Index].Value = itemVal[0].Value.ToString();
+                                    opcItems[Index].TimeStamp = itemVal[0].Timestamp;
+                                    opcItems[Index].Quality = itemVal[0].Quality.ToString();
                                 }
                                 else
                                 {
@@ -512,7 +511,7 @@ namespace SYRALIX.Auth
                             opcItemsGridView.EditIndex = -1;
 
                             SortItems();
-                            opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                            opcItemsGridView.DataSource = Session["OpcItems"];
                             opcItemsGridView.DataBind();
                         }
                     }
@@ -561,7 +560,7 @@ namespace SYRALIX.Auth
             {
                 SortItems();
 
-                opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                opcItemsGridView.DataSource = Session["OpcItems"];
                 opcItemsGridView.DataBind();
             }
         }
@@ -573,7 +572,7 @@ namespace SYRALIX.Auth
             {
                 SortItems();
                 opcItemsGridView.PageIndex = e.NewPageIndex;
-                opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                opcItemsGridView.DataSource = Session["OpcItems"];
                 opcItemsGridView.DataBind();
             }
 
@@ -613,7 +612,7 @@ namespace SYRALIX.Auth
                         if (Session["OpcItems"] != null)
                         {
                             SortItems();
-                            opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+                            opcItemsGridView.DataSource = Session["OpcItems"];
                             opcItemsGridView.DataBind();
                         }
                     }
@@ -661,7 +660,7 @@ namespace SYRALIX.Auth
                 tbPageSize.Text = i_tbPageSizeText.ToString();
             }
             opcItemsGridView.PageSize = i_tbPageSizeText;
-            opcItemsGridView.DataSource = (List<GridOpcItem>)Session["OpcItems"];
+            opcItemsGridView.DataSource = Session["OpcItems"];
             opcItemsGridView.DataBind();
         }
 
@@ -885,7 +884,7 @@ namespace SYRALIX.Auth
             List<GridOpcItem> opcItems = Session["OpcItems"] as List<GridOpcItem>;
             using (ExportToFile exporter = new ExportToFile(ExportToFile.ConvertToDataTable<GridOpcItem>(opcItems)))
             {
-                exporter.SetResponseToCSV(Response, (char)44);
+                exporter.SetResponseToCSV(Response, ',');
             }
         }
 
@@ -894,7 +893,7 @@ namespace SYRALIX.Auth
             List<GridOpcItem> opcItems = Session["OpcItems"] as List<GridOpcItem>;
             using (ExportToFile exporter = new ExportToFile(ExportToFile.ConvertToDataTable<GridOpcItem>(opcItems)))
             {
-                exporter.SetResponseToCSV(Response, (char)9);
+                exporter.SetResponseToCSV(Response, '\t');
             }
         }
 
@@ -903,7 +902,7 @@ namespace SYRALIX.Auth
             List<GridOpcItem> opcItems = Session["OpcItems"] as List<GridOpcItem>;
             using (ExportToFile exporter = new ExportToFile(ExportToFile.ConvertToDataTable<GridOpcItem>(opcItems)))
             {
-                exporter.SetResponseToCSV(Response, (char)32);
+                exporter.SetResponseToCSV(Response, ' ');
             }
         }
 
