@@ -109,28 +109,28 @@ namespace SYRALIX
             if (status != "All" || group != "All" || alarmSourceName != "" )
             {
                 selectCommandTable += "WHERE (";
-                bool bUseAnd = true;
+                bool bFirst = true;
 
                 if (status != "All" )
                 {
-                    if (!bUseAnd)
+                    if (!bFirst)
                         selectCommandTable += " AND ";
                     selectCommandTable += "([Status] = '" + EscapeSqlLiteral(status) + "')";
-                    bUseAnd = false;
+                    bFirst = false;
                 }
                 if (group != "All")
                 {
-                    if (!bUseAnd)
+                    if (!bFirst)
                         selectCommandTable += " AND ";
                     selectCommandTable += "([Group_] = '" + EscapeSqlLiteral(group) + "')";
-                    bUseAnd = false;
+                    bFirst = false;
                 }
                 if (alarmSourceName != "")
                 {
-                    if (!bUseAnd)
+                    if (!bFirst)
                         selectCommandTable += " AND ";
                     selectCommandTable += "([AlarmSourceName] LIKE '%" + EscapeSqlLiteral(alarmSourceName) + "%')";
-                    bUseAnd = false;
+                    bFirst = false;
                 }
                 selectCommandTable += ")";
             }

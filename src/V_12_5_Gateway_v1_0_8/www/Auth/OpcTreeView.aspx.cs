@@ -198,14 +198,14 @@ namespace SYRALIX.Auth
                     //scorre tutti gli elementi di questo nodo albero
                     foreach (Opc.Da.BrowseElement elem in elems)
                     {
-                        TreeNode node1 = new TreeNode(elem.Name, elem.ItemName);
-                        node1.Expanded = false;
-                        node.ChildNodes.Add(node1);
+                        TreeNode childNode = new TreeNode(elem.Name, elem.ItemName);
+                        childNode.Expanded = false;
+                        node.ChildNodes.Add(childNode);
 
                         //se anche qui ha figli continua sottoalbero 
                         if (elem.HasChildren)
                         {
-                            CreateSubTree(server, node1, elem);
+                            CreateSubTree(server, childNode, elem);
                         }
                     }
                 }
@@ -302,19 +302,19 @@ namespace SYRALIX.Auth
                         }
                     }
 
-                    GridOpcItem item2 = new GridOpcItem();
+                    GridOpcItem gridItem = new GridOpcItem();
 
                     //populuate list
-                    item2.Name = elem.Name;
-                    item2.Value = elem.Properties[0].Value.ToString();
-                    item2.DataType = elem.Properties[1].Value.ToString();
-                    item2.DataType = item2.DataType.Replace("System.", "");
-                    item2.Quality = elem.Properties[2].Value.ToString();
-                    item2.TimeStamp = (elem.Properties[3].Value is DateTime) ? (DateTime)elem.Properties[3].Value : DateTime.MinValue;
-                    item2.Access = elem.Properties[4].Value.ToString();
-                    item2.ItemName = elem.ItemName;
+                    gridItem.Name = elem.Name;
+                    gridItem.Value = elem.Properties[0].Value.ToString();
+                    gridItem.DataType = elem.Properties[1].Value.ToString();
+                    gridItem.DataType = gridItem.DataType.Replace("System.", "");
+                    gridItem.Quality = elem.Properties[2].Value.ToString();
+                    gridItem.TimeStamp = (elem.Properties[3].Value is DateTime) ? (DateTime)elem.Properties[3].Value : DateTime.MinValue;
+                    gridItem.Access = elem.Properties[4].Value.ToString();
+                    gridItem.ItemName = elem.ItemName;
 
-                    opcItems.Add(item2);
+                    opcItems.Add(gridItem);
                 }
 
                 //fill the grid
@@ -363,13 +363,13 @@ namespace SYRALIX.Auth
                             {
                                 if (cell.HasControls())
                                 {
-                                    LinkButton linkButton_ = (LinkButton)cell.Controls[0];
+                                    LinkButton linkButton = (LinkButton)cell.Controls[0];
 
-                                    if (linkButton_ != null)
+                                    if (linkButton != null)
                                     {
-                                        if (sSortExpression == linkButton_.CommandArgument)
+                                        if (sSortExpression == linkButton.CommandArgument)
                                         {
-                                            linkButton_.Font.Italic = true;
+                                            linkButton.Font.Italic = true;
                                         }
                                     }
                                 }
