@@ -42,13 +42,13 @@ namespace SYRALIX.App_Code
             else
                 filePath = HttpContext.Current.ApplicationInstance.Server.MapPath(sh);
 
-            XmlSerializer bformatter = new XmlSerializer(typeof(List<SQLQueryHistory>));
+            XmlSerializer serializer = new XmlSerializer(typeof(List<SQLQueryHistory>));
             try
             {
                 using (var readStream = new StreamReader(filePath))
                 {
                     list.Clear();
-                    list = (List<SQLQueryHistory>)bformatter.Deserialize(readStream);
+                    list = (List<SQLQueryHistory>)serializer.Deserialize(readStream);
                 }
             }
             catch (Exception)
@@ -66,8 +66,8 @@ namespace SYRALIX.App_Code
                 bNeedSave = false;
                 using (var writeStream = new StreamWriter(filePath))
                 {
-                    XmlSerializer bformatter = new XmlSerializer(typeof(List<SQLQueryHistory>));
-                    bformatter.Serialize(writeStream, list);
+                    XmlSerializer serializer = new XmlSerializer(typeof(List<SQLQueryHistory>));
+                    serializer.Serialize(writeStream, list);
                 }
             }
             finally

@@ -39,7 +39,6 @@ namespace SYRALIX.Auth
         {
             try
             {
-                var pathLength = logPath.Length;
                 var dir = new DirectoryInfo(logPath);
                 var files = dir.GetFiles().OrderByDescending(p => p.CreationTime).ToArray();
                 ddlFiles.DataSource = files;
